@@ -1,7 +1,6 @@
 using System.Windows;
 using Microsoft.Phone.Controls;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
 

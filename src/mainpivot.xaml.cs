@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
-using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Shell;
 using System.Xml.Linq;
 using NiftyHelper.objects;
@@ -474,6 +473,7 @@ namespace NiftyHelper
 
         private void ClearHistory(object sender, EventArgs e)
         {
+            SelectedItemIndex = lstGroup.SelectedIndex;
             foreach (ContactDetails item in lstName.Items)
             {
                 XElement elementToUpdate = AllContacts.Descendants("ContactDetails")

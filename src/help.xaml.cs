@@ -1,0 +1,12 @@
+using Microsoft.Phone.Controls;
+
+namespace NiftyHelper
+{
+    public partial class help : PhoneApplicationPage
+    {
+        public help()
+        {
+            InitializeComponent();
+        }
+    }
+}
