@@ -59,7 +59,7 @@ public static class Phone
                 break;
             case "menu" when page.ApplicationBar != null && page.ApplicationBar.IsVisible:
                 string text = string.Join(" ", words.Skip(1));
-                page.ApplicationBar.MenuItems.First(m => m.Text == text).OnClick();
+                page.ApplicationBar.MenuItems.FirstOrDefault(m => m.Text == text)?.OnClick();
                 break;
             case "back":
                 CancelEventArgs args = new CancelEventArgs();
