@@ -245,6 +245,12 @@ namespace NiftyHelper
         void PhoneNumberOfContact_Completed(object sender, PhoneNumberResult e)
         {
             Number = e.PhoneNumber;
+            // A cancelled chooser closes the name popup that btnAdd_Click opened, so no contact is added.
+            if (e.TaskResult != TaskResult.OK)
+            {
+                getUserName1.Visibility = Visibility.Collapsed;
+                NewContact = false;
+            }
         }
 
         private void help_Click(object sender, EventArgs e)
@@ -342,7 +348,7 @@ namespace NiftyHelper
 
         public void CreateNewFile()
         {
-            // A missing or unreadable file is replaced by an empty ContactNames root. LoadContacts
+            // A missing file is replaced by an empty ContactNames root. LoadContacts
             // then reads that file back into AllContacts, so the blank document created here is
             // only temporary.
             thisApp.SaveData("<ContactNames></ContactNames>", "AllContacts.xml");
@@ -357,7 +363,7 @@ namespace NiftyHelper
                 thisApp.LoadData("AllContacts.xml");
                 LoadContacts();
             }
-            catch (Exception) { CreateNewFile(); }
+            catch (IsolatedStorageException) { CreateNewFile(); }
         }
 
         private void LoadContacts()

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
+using Microsoft.Phone.Tasks;
 using NiftyHelper;
 
 public static class Phone
@@ -22,6 +23,9 @@ public static class Phone
         string line;
         while ((line = Console.ReadLine()) != null && Do(line.Trim().Split(' ')))
         {
+            Action chooser = PhoneNumberChooserTask.Pending;
+            PhoneNumberChooserTask.Pending = null;
+            chooser?.Invoke();
             DispatcherTimer.TickDue();
             Print();
         }

@@ -123,21 +123,31 @@ namespace Microsoft.Phone.Tasks
         }
     }
 
+    public enum TaskResult { OK, Cancel }
+
     public class PhoneNumberResult : EventArgs
     {
         public string PhoneNumber { get; internal set; }
+        public TaskResult TaskResult { get; internal set; }
     }
 
     public class PhoneNumberChooserTask
     {
+        // As on the phone, the chooser opens once the handler that showed it has returned; the host runs it then.
+        internal static Action Pending;
+
         public event EventHandler<PhoneNumberResult> Completed;
 
         // The user's choice is read from the console; an empty answer cancels and gives no number.
         public void Show()
         {
-            Console.WriteLine("phone: choose a phone number");
-            string number = Console.ReadLine()?.Trim();
-            Completed?.Invoke(this, new PhoneNumberResult { PhoneNumber = string.IsNullOrEmpty(number) ? null : number });
+            Pending = () =>
+            {
+                Console.WriteLine("phone: choose a phone number");
+                string number = Console.ReadLine()?.Trim();
+                bool chosen = !string.IsNullOrEmpty(number);
+                Completed?.Invoke(this, new PhoneNumberResult { PhoneNumber = chosen ? number : null, TaskResult = chosen ? TaskResult.OK : TaskResult.Cancel });
+            };
         }
     }
 }

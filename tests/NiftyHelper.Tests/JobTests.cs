@@ -74,6 +74,12 @@ namespace NiftyHelper.Tests
             Assert.Contains("btnCancel (disabled)", screen);
             Assert.DoesNotContain("app bar:", screen);
             Assert.Contains("<ContactNames", Read("AllContacts.xml"));
+
+            // A contact file that cannot be read stops the start and is kept as it is.
+            string broken = Contacts.Replace("<TotalCalls>9<", "<TotalCalls>x<");
+            Store("AllContacts.xml", broken);
+            Assert.ThrowsAny<Exception>(() => Run());
+            Assert.Equal(broken, Read("AllContacts.xml"));
         }
 
         [Fact]
