@@ -46,7 +46,7 @@ namespace NiftyHelper
             }
         }
 
-        private void Leaderboard_Click(object sender, RoutedEventArgs e)
+        private void save_Click(object sender, RoutedEventArgs e)
         {
             SaveSettings();
             if (NavigationService.CanGoBack)
