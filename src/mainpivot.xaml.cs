@@ -156,9 +156,9 @@ namespace NiftyHelper
         {
             SelectedItemIndex = lstGroup.SelectedIndex;
             GroupID = (lstGroup.SelectedItem as GroupDetails).GroupID;
-            PhoneNumberChooserTask pnoct = new PhoneNumberChooserTask();
-            pnoct.Completed += new EventHandler<PhoneNumberResult>(PhoneNumberOfContact_Completed);
-            pnoct.Show();
+            PhoneNumberChooserTask phoneNumberChooserTask = new PhoneNumberChooserTask();
+            phoneNumberChooserTask.Completed += new EventHandler<PhoneNumberResult>(PhoneNumberOfContact_Completed);
+            phoneNumberChooserTask.Show();
             // The chooser runs first and its Completed handler fills Number. The name popup is
             // prepared now so it is waiting when the user comes back, and OnNameChanged then uses
             // Number together with the typed name.
@@ -198,7 +198,7 @@ namespace NiftyHelper
             Button btn = (Button)sender;
             // Tag is expected to hold "name|number". Index 1 throws if the tag has no '|'.
             string displayName = btn.Tag.ToString().Split('|')[0];
-            string phonNumber = btn.Tag.ToString().Split('|')[1];
+            string phoneNumber = btn.Tag.ToString().Split('|')[1];
 
             //gathered to call after reload of the list while updating TotalCalls.
             SelectedItemIndex = lstGroup.SelectedIndex;
@@ -228,7 +228,7 @@ namespace NiftyHelper
 
             PhoneCallTask phoneCallTask = new PhoneCallTask();
             phoneCallTask.DisplayName = displayName;
-            phoneCallTask.PhoneNumber = phonNumber;
+            phoneCallTask.PhoneNumber = phoneNumber;
             phoneCallTask.Show();
         }
 
@@ -469,8 +469,7 @@ namespace NiftyHelper
                     // old version must add TotalCalls
                     foreach (XElement element in AllContacts.Descendants("ContactDetails"))
                     {
-                        XElement curElement = new XElement("TotalCalls", 0);
-                        element.Add(curElement);
+                        element.Add(new XElement("TotalCalls", 0));
                     }
                     SaveContactFile();
                 }
